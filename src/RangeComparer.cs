@@ -83,9 +83,9 @@ namespace Rendario
             var compareToBits = BitConverter.DoubleToInt64Bits(compareToValue);
 
             if (valueBits < 0L)
-                valueBits = -2147483648L - valueBits;
+                valueBits = Int64.MinValue - valueBits;
             if (compareToBits < 0L)
-                compareToBits = -2147483648L - compareToBits;
+                compareToBits = Int64.MinValue - compareToBits;
 
             difference = Math.Abs(valueBits - compareToBits);
 

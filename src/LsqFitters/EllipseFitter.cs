@@ -247,7 +247,7 @@ namespace Rendario.LsqFitters
 
       S[0][2] = 2;
       S[1][1] = -1;
-      S[2][1] = 2;
+      S[2][0] = 2;
 
       // solve the generalized eigensystem
       LinearSystemSolver inverter = new LinearSystemSolver(D.Transpose() * D);
@@ -262,7 +262,7 @@ namespace Rendario.LsqFitters
       // eigenvector first.
       if (eigenValues.Count == 6)
       {
-        // return the coefficient associated with the eigenvector associated with the single negative eigenvalue
+        // return the coefficient associated with the eigenvector associated with the single positive eigenvalue
         return new[] { eigenvectors[0][0], eigenvectors[1][0], eigenvectors[2][0], eigenvectors[3][0], eigenvectors[4][0], eigenvectors[5][0] };
       }
       else if (eigenValues.Count == 4)

@@ -15,7 +15,6 @@ using System.Drawing;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using Rendario.Common.Quantities;
-using Rendario.Common.Types;
 
 namespace Rendario.Types
 {

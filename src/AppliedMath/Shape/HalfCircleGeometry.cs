@@ -2,7 +2,6 @@ using System;
 
 using Rendario.Common.Quantities;
 using Rendario.Common.Quantities.Positioning;
-using Rendario.Common.Types;
 
 namespace Rendario.AppliedMath.Shape
 {
