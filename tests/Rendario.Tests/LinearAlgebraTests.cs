@@ -104,6 +104,26 @@ namespace Rendario.Tests
         }
 
         [Fact]
+        public void EigenSolverSortsAndNormalises()
+        {
+            var a = MatrixOf(new double[,] { { 1, 2 }, { 3, 4 } });
+            var solver = new EigenSolver(a);
+            var values = solver.GetRealEigenValues();
+            var vectors = solver.GetEigenVectors();
+            Assert.Equal((5 + Math.Sqrt(33)) / 2, values[0], 9);
+            Assert.Equal((5 - Math.Sqrt(33)) / 2, values[1], 9);
+            for (int col = 0; col < 2; col++)
+            {
+                var v = VectorOf(vectors[0][col], vectors[1][col]);
+                Assert.Equal(1, v.Magnitude(), 12);
+                Assert.True(Math.Abs(v[0]) > Math.Abs(v[1]) ? v[0] > 0 : v[1] > 0);
+                var av = a * v;
+                Assert.Equal(values[col] * v[0], av[0], 9);
+                Assert.Equal(values[col] * v[1], av[1], 9);
+            }
+        }
+
+        [Fact]
         public void SvdRebuildsTheMatrix()
         {
             var values = new double[,] { { 3, 1 }, { 1, 3 }, { 0, 2 } };
