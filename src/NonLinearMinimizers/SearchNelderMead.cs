@@ -214,7 +214,8 @@ namespace Rendario.NonLinearMinimizers
 
             _sr.Error = yy[ilo];
 
-            _sr.Result1 = ResultType.Succeeded;
+            if (_sr.Result1 != ResultType.Aborted)
+                _sr.Result1 = ResultType.Succeeded;
             return _sr;
         }
 

@@ -172,9 +172,9 @@ namespace Rendario.Tests
         public void NelderMeadStopsAtTheCapOrOnAbort()
         {
             int capped, aborted;
-            Minimise(10, int.MaxValue, out capped);
+            Assert.Equal(ResultType.Succeeded, Minimise(10, int.MaxValue, out capped).Result1);
             Assert.InRange(capped, 10, 20);
-            Minimise(5000, 5, out aborted);
+            Assert.Equal(ResultType.Aborted, Minimise(5000, 5, out aborted).Result1);
             Assert.InRange(aborted, 5, 8);
         }
 
