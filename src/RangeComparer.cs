@@ -87,7 +87,9 @@ namespace Rendario
             if (compareToBits < 0L)
                 compareToBits = Int64.MinValue - compareToBits;
 
-            difference = Math.Abs(valueBits - compareToBits);
+            // Opposite signs can be further apart than Int64 holds, so the distance is taken in
+            // Decimal and capped at Int64.MaxValue.
+            difference = (Int64)Math.Min(Int64.MaxValue, Math.Abs((Decimal)valueBits - compareToBits));
 
             // Within tolerance the values count as equal whichever is larger; outside it the
             // ordinary numeric comparison decides.
@@ -152,7 +154,9 @@ namespace Rendario
             if (compareToBits < 0)
                 compareToBits = Int32.MinValue - compareToBits;
 
-            difference = Math.Abs(valueBits - compareToBits);
+            // The distance is taken in Int64, because opposite signs can be further apart than
+            // Int32 holds, and capped at Int32.MaxValue.
+            difference = (Int32)Math.Min(Int32.MaxValue, Math.Abs((Int64)valueBits - compareToBits));
 
             if (difference <= tolerance)
                 return 0;

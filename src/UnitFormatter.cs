@@ -81,11 +81,11 @@ namespace Rendario
                     string fmt;
 
                     // With two decimals: 1234.5 gets "#.00e0" and prints "1.23e3", 0.05 gets F3
-                    // and "0.050", 0.5 gets F2 and "0.50"; every negative value is below 0.01 and
-                    // so takes the exponent form.
-                    if ((value >= 1000) || (value < 0.01))
+                    // and "0.050", 0.5 gets F2 and "0.50"; a negative value is placed by its
+                    // magnitude.
+                    if ((Math.Abs(value) >= 1000) || (Math.Abs(value) < 0.01))
                         fmt = "#." + new string('0', numDecimals) + (format[0] == 'U' ? "E0" : "e0");   // exponent to match entered format case
-                    else if (value < 0.1)
+                    else if (Math.Abs(value) < 0.1)
                         // calculate digits to right of decimal point
                         fmt = "F" + (1 + numDecimals);   // basic format, extra char for leading zero
                     else

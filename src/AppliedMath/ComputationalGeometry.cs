@@ -234,7 +234,11 @@ namespace Rendario.AppliedMath
             // Sorting by angle in (−π, π] makes each neighbouring pair bound one arc. The last arc
             // wraps from the final angle to the first through i % Count.
             pointAngles.Sort((p1, p2) => p1.Angle.CompareTo(p2.Angle));
-            // With no crossings the loop does not run, and the full 2π is returned.
+            // With no crossings the loop does not run: the circle lies wholly inside or wholly
+            // outside the image, and its rightmost point tells which.
+            if (pointAngles.Count == 0 &&
+                !new Rectangle(Point.Empty, imgSize).Contains((int) Math.Floor(bp.CenterX + bp.Radius), (int) Math.Floor(bp.CenterY)))
+                return 0;
             for (int i = 1; i <= pointAngles.Count; i++)
             {
                 // The arc length is taken modulo 2π so that the wrap-around arc comes out
@@ -349,17 +353,18 @@ namespace Rendario.AppliedMath
         }
 
         /// <summary>
-        /// Slopes are computed as double divisions. A vertical segment gives an infinite slope
-        /// rather than throwing.
+        /// The centre solves the perpendicular bisectors of p1–p2 and p2–p3 by Cramer's rule, so
+        /// vertical and horizontal segments need no slope.
         /// </summary>
         private CircleParameters ComputeCirumscribedCircle(PointF p1, PointF p2, PointF p3)
         {
-            var p12Slope = (double)(p2.Y - p1.Y)/(p2.X - p1.X);
-            var p23Slope = (double)(p3.Y - p2.Y)/(p3.X - p2.X);
-            if (p12Slope == p23Slope) return null; //Points Co-Linear
-            var cx = (p12Slope*p23Slope*(p1.Y - p3.Y) + p23Slope*(p1.X + p2.X) - p12Slope*(p2.X + p3.X))/
-                     (2*(p23Slope - p12Slope));
-            var cy = (-1/p12Slope)*(cx - (p1.X + p2.X)/2d) + (p1.Y + p2.Y)/2d;
+            double ax = p2.X - p1.X, ay = p2.Y - p1.Y, bx = p3.X - p2.X, by = p3.Y - p2.Y;
+            var det = ax*by - ay*bx;
+            if (det == 0) return null; //Points Co-Linear
+            var e = (ax*(p1.X + p2.X) + ay*(p1.Y + p2.Y))/2d;
+            var f = (bx*(p2.X + p3.X) + by*(p2.Y + p3.Y))/2d;
+            var cx = (e*by - ay*f)/det;
+            var cy = (ax*f - e*bx)/det;
             double radius = Math.Sqrt((cx - p1.X)*(cx - p1.X) + (cy - p1.Y)*(cy - p1.Y));
             return new CircleParameters {CenterX = cx, CenterY = cy, Radius = radius};
         }

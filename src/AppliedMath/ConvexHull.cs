@@ -84,7 +84,7 @@ namespace Rendario.AppliedMath
         {
             var pntsList = new List<GrahamPoint>(pointsList.Count);
             foreach (var point in pointsList)
-                pntsList.Add(new GrahamPoint((int)System.Math.Round(point.X), (int)System.Math.Round(point.Y)));
+                pntsList.Add(new GrahamPoint(point.X, point.Y));
             return ComputeConvexHull(pntsList);
         }
 
@@ -108,6 +108,9 @@ namespace Rendario.AppliedMath
             // There's no point in continuing if we don't have more than 3 points
             if (pointsList.Count <= 3)
                 return pointsList; // return since the points are the convex hull
+
+            // The work is done on a copy, so the caller's list keeps its points.
+            pointsList = new List<GrahamPoint>(pointsList);
 
             // We need to find the starting point, which will be the point
             // with the lowest X value. If a tie, then the point with the lowest Y
@@ -141,8 +144,8 @@ namespace Rendario.AppliedMath
                 pointsList[i].Distance = d * d + e * e;
                 // The "angle" is the slope e/d. Because the pivot has the lowest X, d is never
                 // negative, so the slope orders points by angle. A vertical offset counts as
-                // +infinity. e is cast to float, which loses precision.
-                pointsList[i].Angle = (0 == d ? System.Double.PositiveInfinity : (float)e / (d));
+                // +infinity.
+                pointsList[i].Angle = (0 == d ? System.Double.PositiveInfinity : e / (d));
             }
 
             // Sort by angle then by distance

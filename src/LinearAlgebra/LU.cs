@@ -239,8 +239,8 @@ namespace Rendario.LinearAlgebra
         }
 
         /// <summary>
-        /// Starts from the identity and, for each row in order, swaps that row with row
-        /// RowPermutation[row]. Rows are swapped as array references, as in DecomposeLU.
+        /// Row i of the result is row RowPermutation[i] of the identity, so that the result times
+        /// the original matrix gives the row order the decomposition ended with.
         /// </summary>
         public static Matrix GetPermutation(Vector RowPermutation)
         {
@@ -249,9 +249,8 @@ namespace Rendario.LinearAlgebra
             E.ToIdentity();
             for (int row = 0; row < n; row++)
             {
-                Matrix.row qTemp = E[row];
-                E[row] = E[(int) RowPermutation[row]];
-                E[(int) RowPermutation[row]] = qTemp;
+                E[row][row] = 0.0;
+                E[row][(int) RowPermutation[row]] = 1.0;
             }
             return E;
         }

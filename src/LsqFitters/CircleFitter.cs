@@ -134,9 +134,8 @@ namespace Rendario.LsqFitters
     {
 
       // verify that the pointlist has enough points to define a circle
-      if (pointlist.Count <= 3)
+      if (pointlist.Count < 3)
       {
-        // This check rejects three points as well, although the message says fewer than three.
         throw new InvalidOperationException("Less than three border pixels were found");
       }
 
@@ -153,7 +152,7 @@ namespace Rendario.LsqFitters
       // instantiate a Random object
       Random rnd1 = new Random();
 
-      double slope1, slope2;
+      double ax, ay, bx, by, det, e, f;
       double xcent, ycent, tmpx, tmpy;
       double trialradius;
 
@@ -177,20 +176,24 @@ namespace Rendario.LsqFitters
             if (point1.X != point3.X || point1.Y != point3.Y)
             {
 
-              // A vertical chord (equal X) gives an infinite slope here, and the centre computed
-              // from it is not finite.
-              slope1 = (double)(point2.Y - point1.Y) / (double)(point2.X - point1.X);
-              slope2 = (double)(point3.Y - point2.Y) / (double)(point3.X - point2.X);
+              // The chords' direction vectors; no slope is taken, so chords parallel to an axis
+              // give a finite centre.
+              ax = point2.X - point1.X;
+              ay = point2.Y - point1.Y;
+              bx = point3.X - point2.X;
+              by = point3.Y - point2.Y;
+              det = ax * by - ay * bx;
 
               // verify that the three are not co-linear
-              if (slope1 != slope2)
+              if (det != 0)
               {
 
-                // determine circle parameters
-                xcent = ((double)(slope1 * slope2 * (point1.Y - point3.Y) + slope2 * (double)(point1.X + point2.X) - slope1 * (double)(point2.X + point3.X)) / (double)(2 * (slope2 - slope1)));
-                // The centre lies on the perpendicular bisector of the first chord, whose slope is
-                // -1/slope1.
-                ycent = ((double)(-1) / slope1 * (xcent - 0.5 * (point1.X + point2.X)) + 0.5 * (point1.Y + point2.Y));
+                // determine circle parameters: the centre lies on the perpendicular bisectors of
+                // both chords, solved by Cramer's rule
+                e = 0.5 * (ax * (point1.X + point2.X) + ay * (point1.Y + point2.Y));
+                f = 0.5 * (bx * (point2.X + point3.X) + by * (point2.Y + point3.Y));
+                xcent = (e * by - ay * f) / det;
+                ycent = (ax * f - e * bx) / det;
                 trialradius = Math.Sqrt((xcent - point1.X) * (xcent - point1.X) + (ycent - point1.Y) * (ycent - point1.Y));
                 tmpx = xcent / plotscale;
                 tmpy = ycent / plotscale;
@@ -216,8 +219,12 @@ namespace Rendario.LsqFitters
       // select winner
       pkcoordinate = PeakFinder(votes, (int)plotrange, (int)plotrange);
 
-      // The returned values are averages over the winning cell. If no trial voted, pkcoordinate[0]
-      // is zero and these divisions give NaN or infinity.
+      // The returned values are averages over the winning cell, so at least one trial must have
+      // voted.
+      if (pkcoordinate[0] == 0)
+      {
+        throw new InvalidOperationException("No trial centre fell inside the plot range");
+      }
       return new CircleParameters() { Radius = trialrad[pkcoordinate[1], pkcoordinate[2]] / pkcoordinate[0], CenterX = xout[pkcoordinate[1], pkcoordinate[2]] / pkcoordinate[0], CenterY = yout[pkcoordinate[1], pkcoordinate[2]] / pkcoordinate[0] };
     }
 

@@ -43,8 +43,9 @@ namespace Rendario.LsqFitters
         for (int i = 0; i < initGuessForPrecision.Length; i++)
         {
           // The initial simplex step for each parameter is a tenth of its guess. A parameter
-          // guessed as zero gets a zero step.
-          initPrecision[i] = initGuessForPrecision[i] / 10;
+          // guessed as zero keeps the default step, because the minimizer refuses a zero step.
+          if (initGuessForPrecision[i] != 0)
+            initPrecision[i] = initGuessForPrecision[i] / 10;
         }
       }
       catch (Exception)

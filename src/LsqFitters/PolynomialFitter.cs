@@ -37,11 +37,10 @@ namespace Rendario.LsqFitters
     ///as resulted in the first element in the returned array.</returns>
     public double[] FitThePolynomial(List<PointF> data, int degree)
     {
-      // Allows degree points, but the degree + 1 coefficients need at least degree + 1 points for
-      // a unique fit.
-      if (data.Count < degree)
+      // The degree + 1 coefficients need at least degree + 1 points for a unique fit.
+      if (data.Count <= degree)
       {
-        throw new ArithmeticException(String.Format("There must be at least {0} data points, for a degree {1} fit", data.Count, degree));
+        throw new ArithmeticException(String.Format("There must be at least {0} data points, for a degree {1} fit", degree + 1, degree));
       }
 
       // set up the matrices

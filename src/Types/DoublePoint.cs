@@ -135,7 +135,7 @@ namespace Rendario.Types
             // Throws when either coordinate is NaN or infinite, and the point's text goes into the
             // message.
             if (!IsValidNumber)
-                throw new ArgumentOutOfRangeException(string.Format("Internal Error. PointD contains invalid coordinates {0}", ToString()));
+                throw new ArgumentOutOfRangeException(null, string.Format("Internal Error. PointD contains invalid coordinates {0}", ToString()));
         }
 
         [Browsable(false)]
@@ -454,7 +454,7 @@ namespace Rendario.Types
 
             if (!result)
             {
-                result = base.CanConvertFrom(context, destinationType);
+                result = base.CanConvertTo(context, destinationType);
             }
             return result;
         }

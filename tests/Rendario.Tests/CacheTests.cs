@@ -59,9 +59,14 @@ namespace Rendario.Tests
             Assert.True(IsDisposed(first));
             Assert.Equal(BitmapSize, cache.CurrentCacheSize);
 
+            foreach (var key in cache.Keys)
+                cache.Move(key, "moved " + key);
+            Assert.True(cache.IsCached("moved second"));
+
             cache.Clear();
             Assert.Equal(0, cache.CurrentCacheSize);
-            Assert.False(cache.IsCached("second"));
+            Assert.False(cache.IsCached("moved second"));
+            Assert.True(IsDisposed(second));
 
             var third = new Bitmap(10, 10);
             cache.Add("third", third);

@@ -109,6 +109,8 @@ namespace Rendario.Tests
             Assert.Equal(1, RangeComparer.Compare(nextFloat, 1f, 4));
             Assert.Equal(0, RangeComparer.Compare(-0f, 0f, 0));
             Assert.Equal(-1, RangeComparer.Compare(1f, 1.001f));
+            Assert.Equal(1, RangeComparer.Compare(2f, -2f, 5));
+            Assert.Equal(1, RangeComparer.Compare(2.0, -2.0, 5));
         }
 
         [Fact]

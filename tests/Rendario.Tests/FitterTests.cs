@@ -60,6 +60,7 @@ namespace Rendario.Tests
             Assert.InRange(monteCarlo.CenterX, 9.5, 10.5);
             Assert.InRange(monteCarlo.CenterY, -5.5, -4.5);
             Assert.InRange(monteCarlo.Radius, 19.5, 20.5);
+            Assert.Throws<InvalidOperationException>(() => new CircleFitter().CircleFitMonteCarlo(CirclePoints(500, 500, 20), 500, 1, 100));
         }
 
         [Fact]
@@ -67,7 +68,7 @@ namespace Rendario.Tests
         {
             var points = CirclePoints(0, 0, 5).Take(3).ToList();
             Assert.Throws<InvalidOperationException>(() => new CircleFitter().CircleFit(points.Take(2).ToList()));
-            Assert.Throws<InvalidOperationException>(() => new CircleFitter().CircleFitMonteCarlo(points, 10, 1, 10));
+            Assert.Throws<InvalidOperationException>(() => new CircleFitter().CircleFitMonteCarlo(points.Take(2).ToList(), 10, 1, 10));
         }
 
         [Fact]
@@ -76,7 +77,7 @@ namespace Rendario.Tests
             var data = Enumerable.Range(-2, 6).Select(x => new Point(x, 2 * x * x - 3 * x + 1)).ToList();
             var coefficients = new PolynomialFitter().FitThePolynomial(data, 2);
             Assert.Equal(new[] { 2.0, -3, 1 }, coefficients.Select(c => Math.Round(c, 9)));
-            Assert.Throws<ArithmeticException>(() => new PolynomialFitter().FitThePolynomial(data.Take(1).ToList(), 2));
+            Assert.Throws<ArithmeticException>(() => new PolynomialFitter().FitThePolynomial(data.Take(2).ToList(), 2));
         }
 
         [Fact]
@@ -90,6 +91,11 @@ namespace Rendario.Tests
             Assert.Equal(50, fit.Mean, 1);
             Assert.Equal(8, Math.Abs(fit.Sigma), 1);
             Assert.InRange(fit.R2A, 0.999, 1);
+            // Counts with a zero background give a zero first guess for it.
+            var counts = GaussianFitter.Gaussian(x, 0, 100, 50, 8).Select(v => Math.Round(v)).ToArray();
+            var counted = new GaussianFitter().PerformFit(x, counts);
+            Assert.Equal(0, counted.Ynot, 1);
+            Assert.Equal(50, counted.Mean, 1);
             // A zero sigma leaves the flat background.
             Assert.Equal(2, GaussianFitter.Gaussian(50, 2, 10, 50, 0));
         }

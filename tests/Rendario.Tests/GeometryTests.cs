@@ -63,6 +63,10 @@ namespace Rendario.Tests
 
             var three = new List<GrahamPoint> { new GrahamPoint(0, 0), new GrahamPoint(1, 0), new GrahamPoint(0, 1) };
             Assert.Same(three, hull.ComputeConvexHull(three));
+
+            var graham = points.Select(p => new GrahamPoint(p.X, p.Y)).ToList();
+            hull.ComputeConvexHull(graham);
+            Assert.Equal(points.Count, graham.Count);
         }
 
         [Fact]
@@ -80,6 +84,10 @@ namespace Rendario.Tests
             Assert.Equal(3, diameter.Radius, 5);
             Assert.Equal(0, geometry.ComputeMinimimEnclosingCircle(new List<PointF> { new PointF(3, 4) }).Radius);
             Assert.Null(geometry.ComputeMinimimEnclosingCircle(new List<PointF>()));
+
+            // A vertical side; the points are shuffled, so several orders are tried.
+            for (int i = 0; i < 10; i++)
+                Assert.Equal(13.0 / 6, geometry.ComputeMinimimEnclosingCircle(new List<PointF> { new PointF(0, 0), new PointF(0, 4), new PointF(3, 2) }).Radius, 5);
         }
 
         [Fact]
@@ -102,6 +110,7 @@ namespace Rendario.Tests
             var halfOut = new CircleParameters { CenterX = 0, CenterY = 50, Radius = 20 };
             Assert.Equal(2 * Math.PI, geometry.FindRegionInBox(inside, image), 9);
             Assert.Equal(Math.PI, geometry.FindRegionInBox(halfOut, image), 1);
+            Assert.Equal(0, geometry.FindRegionInBox(new CircleParameters { CenterX = 50, CenterY = 50, Radius = 100 }, image));
             Assert.True(geometry.DiskInBox(inside, image));
             Assert.False(geometry.DiskInBox(halfOut, image));
             Assert.True(geometry.DiskSmallerThanBox(inside, image));

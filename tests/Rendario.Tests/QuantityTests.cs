@@ -135,6 +135,9 @@ namespace Rendario.Tests
             DoublePoint center = quarter.GetCenter();
             Assert.Equal(center.X, center.Y, 9);
             Assert.True(center.X > 0);
+            var displaced = new QuarterCircleGeometry(new Length(200), new DoublePoint(10, 20), new Angle(0, AngleUnit.Degree),
+                                                      new Size<Length>(new Length(100), new Length(100)));
+            AssertPoint(center.X + 10, center.Y + 20, displaced.GetCenter());
 
             var clone = (QuarterCircleGeometry)quarter.Clone();
             Assert.Equal(quarter.ToString(), clone.ToString());

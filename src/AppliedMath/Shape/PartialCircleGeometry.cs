@@ -109,10 +109,10 @@ namespace Rendario.AppliedMath.Shape
             var angleToRotate = EdgesRotation / 2;
             var p1 = e1.P1;
             var p2 = e1.P2;
-            // Both ends are rotated about the origin, not about the edge start.
+            // The far end is rotated about the edge start, which stays in place.
             var rot = new MatrixRotD(-angleToRotate.GetValue(AngleUnit.Degree));
-            p1 = rot.RotatePointInGraphicCoordinate(p1);
-            p2 = rot.RotatePointInGraphicCoordinate(p2);
+            var d = rot.RotatePointInGraphicCoordinate(p2 - p1);
+            p2 = new Point<Length>(p1.X + d.X, p1.Y + d.Y);
             e1 = new LineSegment(p1, p2);
             // The center is the midpoint of the rotated and trimmed edge.
             return e1.GetMidPoint();

@@ -50,9 +50,7 @@ namespace Rendario.AppliedMath.Shape
         {
             string retval = "{";
             retval += "FullSize: " + CircleSize + " | ";
-            // No separator follows the displacement vector, so it runs straight into the "Size:"
-            // label.
-            retval += "DisplacementVector: " + DisplacementVector;
+            retval += "DisplacementVector: " + DisplacementVector + " | ";
             retval += "Size: " + Size + " | ";
             retval += "R: " + OffsetR + " | ";
             retval += "}";

@@ -137,6 +137,8 @@ namespace Rendario.Common.Cache
         {
             lock (cacheSyncRoot)
             {
+                foreach (var entry in cache.Values)
+                    entry.Dispose();
                 cache.Clear();
                 CurrentCacheSize = 0; // Always resetting CurrentCacheSize = 0 should be right
             }
@@ -331,7 +333,11 @@ namespace Rendario.Common.Cache
         {
             get
             {
-                return cache.Keys;
+                // A copy taken under the lock, so that it stays valid while the cache changes.
+                lock (cacheSyncRoot)
+                {
+                    return cache.Keys.ToList();
+                }
             }
         }
 
