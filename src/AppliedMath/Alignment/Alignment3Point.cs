@@ -249,22 +249,20 @@ namespace Rendario.AppliedMath.Alignment
 
                     alignedDelta = alignmentPair2.AlignedCoordinates - alignmentPair1.AlignedCoordinates;
                     baseDelta = alignmentPair2.BaseCoordinates - alignmentPair1.BaseCoordinates;
-                    // The names are crossed: baseDelta2 holds the aligned difference between pairs
-                    // 3 and 2, and alignedDelta2 holds the base difference.
-                    DoublePoint baseDelta2 = alignmentPair3.AlignedCoordinates - alignmentPair2.AlignedCoordinates;
-                    DoublePoint alignedDelta2 = alignmentPair3.BaseCoordinates - alignmentPair2.BaseCoordinates;
+                    DoublePoint alignedDelta2 = alignmentPair3.AlignedCoordinates - alignmentPair2.AlignedCoordinates;
+                    DoublePoint baseDelta2 = alignmentPair3.BaseCoordinates - alignmentPair2.BaseCoordinates;
                     helpMatrix = new MatrixLinearD();
                     // Each row of the full matrix solves M·row = the two aligned components, using
                     // the base deltas of pairs 1→2 and 2→3. Collinear base points make M singular.
                     helpMatrix.SetRow(MatrixLinearD.Order.First, baseDelta);
-                    helpMatrix.SetRow(MatrixLinearD.Order.Second, alignedDelta2);
+                    helpMatrix.SetRow(MatrixLinearD.Order.Second, baseDelta2);
                     alignedSkew = new MatrixLinearD();
                     alignedSkew.SetRow(MatrixLinearD.Order.First,
-                                       SolveEquation(new DoublePoint(alignedDelta.X, baseDelta2.X),
+                                       SolveEquation(new DoublePoint(alignedDelta.X, alignedDelta2.X),
                                                                    helpMatrix));
 
                     alignedSkew.SetRow(MatrixLinearD.Order.Second,
-                                       SolveEquation(new DoublePoint(alignedDelta.Y, baseDelta2.Y),
+                                       SolveEquation(new DoublePoint(alignedDelta.Y, alignedDelta2.Y),
                                                                    helpMatrix));
                     
                     algData.TransData.ToAlignedTransform.Skew = alignedSkew;

@@ -69,16 +69,14 @@ namespace Rendario.AppliedMath.Alignment
         {
             first.AssertRange();
             second.AssertRange();
-            // The names are crossed: baseDelta holds the aligned difference and alignedDelta holds
-            // the base difference.
-            DoublePoint baseDelta = second.AlignedCoordinates - first.AlignedCoordinates;
-            DoublePoint alignedDelta = second.BaseCoordinates - first.BaseCoordinates;
-            AssertMinimumDistance(baseDelta);
+            DoublePoint alignedDelta = second.AlignedCoordinates - first.AlignedCoordinates;
+            DoublePoint baseDelta = second.BaseCoordinates - first.BaseCoordinates;
             AssertMinimumDistance(alignedDelta);
-            double xAngle = Math.Atan2(baseDelta.Y, baseDelta.X);
+            AssertMinimumDistance(baseDelta);
             double alignedAngle = Math.Atan2(alignedDelta.Y, alignedDelta.X);
+            double baseAngle = Math.Atan2(baseDelta.Y, baseDelta.X);
             // The result is not normalized and can fall outside ±180.
-            double skewAngle = xAngle - alignedAngle;
+            double skewAngle = alignedAngle - baseAngle;
             skewAngle = ConvertUnit.DegreeFromRadian(skewAngle);
             return skewAngle;
         }

@@ -23,16 +23,14 @@ namespace Rendario.AppliedMath.Shape
                 // DisplacementVector.Y from the center.
                 var orgFirstPoint = this.DisplacementVector;
                 //Using the intersection with circle
-                var secondXPos = this.DisplacementVector.Y;
+                var secondYPos = this.DisplacementVector.Y;
                 // The chord end is where the line at that distance meets the circle, half the
                 // chord being sqrt(r² − d²). For example, a 200 size and a displacement of 60 give
                 // sqrt(100² − 60²) = 80. If the displacement exceeds the radius, the root is NaN.
-                double secondYPos = Math.Sqrt(Math.Pow(CircleSize.GetValue(SIPrefix.None) / 2, 2) -
+                double secondXPos = Math.Sqrt(Math.Pow(CircleSize.GetValue(SIPrefix.None) / 2, 2) -
                                               Math.Pow(DisplacementVector.Y.GetValue(SIPrefix.None), 2));
-                // The first constructor argument is the computed root and the second is the
-                // displacement, so the point is built with its components swapped.
                 var orgSecondPoint = new Point<Length>(
-                    new Length(secondYPos, SIPrefix.None), secondXPos);
+                    new Length(secondXPos, SIPrefix.None), secondYPos);
 
                 // The edge is built in unrotated space and then turned by −OffsetR. ContainsPoint
                 // turns points by +OffsetR to undo this.
@@ -51,13 +49,13 @@ namespace Rendario.AppliedMath.Shape
             {
                 var orgFirstPoint = this.DisplacementVector;
                 //using the intersection point with circle
-                var secondXPosition = this.DisplacementVector.Y;
+                var secondYPosition = this.DisplacementVector.Y;
                 // This mirrors Edge1 with a negative root, so the two edges run from the
                 // displacement point to the two chord ends.
-                double secondYPosition = -Math.Sqrt(Math.Pow(CircleSize.GetValue(SIPrefix.None) / 2, 2) -
+                double secondXPosition = -Math.Sqrt(Math.Pow(CircleSize.GetValue(SIPrefix.None) / 2, 2) -
                                                     Math.Pow(DisplacementVector.Y.GetValue(SIPrefix.None), 2));
                 var orgSecondPoint = new Point<Length>(
-                    new Length(secondYPosition, SIPrefix.None), secondXPosition);
+                    new Length(secondXPosition, SIPrefix.None), secondYPosition);
                 var rot = new MatrixRotD(-OffsetR.GetValue(AngleUnit.Degree));
                 return new LineSegment(
                     rot.RotatePointInGraphicCoordinate(orgFirstPoint),
