@@ -45,7 +45,7 @@ namespace Rendario.AppliedMath
             }
             // Q is 3×N, with a column (x, y, 1) for each point; the homogeneous row lifts the 2D
             // problem to 3D.
-            var Q = ToDiagMatrixHomogenious(points);
+            var Q = ToDiagMatrixHomogeneous(points);
 
             var count = 1;
             var err = 1.0;
@@ -58,11 +58,11 @@ namespace Rendario.AppliedMath
 
                 var Matrix2 = Matrix * QT;
 
-                var soluter = new LinearSystemSolver(Matrix2);
-                var inverseSoluter = soluter.Inverse();
+                var solver = new LinearSystemSolver(Matrix2);
+                var inverse = solver.Inverse();
                 // The diagonal of T gives each point's weighted distance; the point with the
                 // largest value lies furthest outside the current ellipse.
-                var T = QT * inverseSoluter * Q;
+                var T = QT * inverse * Q;
                 int index;
                 var maxT = GetDiagMax(T, out index);
 
@@ -304,7 +304,7 @@ namespace Rendario.AppliedMath
                 if (!IsPointInCircle(points[j], c) && c != null)
                 {
                     if (c.Radius == 0)
-                        c = ComputeCirumscribedCircleLine(points[i], points[j]);
+                        c = ComputeCircumscribedCircleLine(points[i], points[j]);
                     else
                         c = ComputeCircleTwoPoints(points, i, j);
                 }
@@ -317,7 +317,7 @@ namespace Rendario.AppliedMath
         /// </summary>
         private CircleParameters ComputeCircleTwoPoints(List<PointF> points, int i, int j)
         {
-            var temp = ComputeCirumscribedCircleLine(points[i], points[j]);
+            var temp = ComputeCircumscribedCircleLine(points[i], points[j]);
             //if valid return it.
             if (ArePointsInCircle(points, temp, j)) return temp;
             //otherwise search for largest angle
@@ -329,7 +329,7 @@ namespace Rendario.AppliedMath
                 // centre lies furthest in the given direction is kept, and the smaller of the two
                 // winners is returned.
                 var side = dPerpSq(points[i], points[j], points[k]);
-                var newCircle = ComputeCirumscribedCircle(points[i], points[j], points[k]);
+                var newCircle = ComputeCircumscribedCircle(points[i], points[j], points[k]);
                 if (newCircle != null)
                 {
                     if (side > 0 && (leftCircle == null ||
@@ -356,7 +356,7 @@ namespace Rendario.AppliedMath
         /// The centre solves the perpendicular bisectors of p1–p2 and p2–p3 by Cramer's rule, so
         /// vertical and horizontal segments need no slope.
         /// </summary>
-        private CircleParameters ComputeCirumscribedCircle(PointF p1, PointF p2, PointF p3)
+        private CircleParameters ComputeCircumscribedCircle(PointF p1, PointF p2, PointF p3)
         {
             double ax = p2.X - p1.X, ay = p2.Y - p1.Y, bx = p3.X - p2.X, by = p3.Y - p2.Y;
             var det = ax*by - ay*bx;
@@ -369,7 +369,7 @@ namespace Rendario.AppliedMath
             return new CircleParameters {CenterX = cx, CenterY = cy, Radius = radius};
         }
 
-        private CircleParameters ComputeCirumscribedCircleLine(PointF p1, PointF p2)
+        private CircleParameters ComputeCircumscribedCircleLine(PointF p1, PointF p2)
         {
             var cx = (p1.X + p2.X)/2d;
             var cy = (p1.Y + p2.Y)/2d;
@@ -480,7 +480,7 @@ namespace Rendario.AppliedMath
         /// 3×N with a row of ones, so the result is the homogeneous Q used by the ellipse
         /// iteration.
         /// </summary>
-        private Matrix ToDiagMatrixHomogenious(List<Point> points)
+        private Matrix ToDiagMatrixHomogeneous(List<Point> points)
         {
             var answer = new Matrix(3, points.Count);
 

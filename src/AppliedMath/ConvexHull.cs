@@ -91,9 +91,9 @@ namespace Rendario.AppliedMath
         public List<Point> GetHullPoints(List<GrahamPoint> grahmPoints)
         {
             var list = new List<Point>(grahmPoints.Count);
-            foreach (var graphamPoint in grahmPoints)
+            foreach (var grahamPoint in grahmPoints)
             {
-                list.Add(graphamPoint);
+                list.Add(grahamPoint);
             }
             return list;
         }

@@ -93,8 +93,8 @@ namespace Rendario.AppliedMath
             B[2] = -(p3.X * p3.X) - (p3.Y * p3.Y);
   
 
-            var checker = new LinearSystemSolver(A); //Using our LinearSystemSolver from Rendario.LinearAlgebra we create a system of linearr systems to solve for
-            var X = checker.Inverse() * B;           //the values of a, b,and c in this case. 
+            var solver = new LinearSystemSolver(A); //Using our LinearSystemSolver from Rendario.LinearAlgebra we create a system of linearr systems to solve for
+            var X = solver.Inverse() * B;           //the values of a, b,and c in this case. 
 
             var a = (-X[0] / 2);
             var b = (-X[1] / 2);

@@ -115,15 +115,15 @@ namespace Rendario.AppliedMath
             }
             // Inverse formula for a 2×2 matrix: [d −b; −c a] / det. _11 is saved first because _22
             // is overwritten.
-            double inverse = Det;
+            double determinant = Det;
 
             double temp = _11;
 
-            _11 = _22 / inverse;
-            _22 = temp / inverse;
+            _11 = _22 / determinant;
+            _22 = temp / determinant;
 
-            _12 = -_12 / inverse;
-            _21 = -_21 / inverse;
+            _12 = -_12 / determinant;
+            _21 = -_21 / determinant;
         }
 
         public bool IsSingular
@@ -161,9 +161,9 @@ namespace Rendario.AppliedMath
         /// </summary>
         public Point<Length> RotatePointInGraphicCoordinate(Point<Length> p)
         {
-            //we need to rotate a point in graph non-caretasian coordinates:
-            var pointInCaretasianCoord =  new Point<Length>(p.X, -p.Y);
-            var rotated = (MatrixD) this*pointInCaretasianCoord;
+            //we need to rotate a point in graph non-cartesian coordinates:
+            var pointInCartesianCoord =  new Point<Length>(p.X, -p.Y);
+            var rotated = (MatrixD) this*pointInCartesianCoord;
             return new Point<Length>(rotated.X, -rotated.Y);
         }
     }

@@ -17,7 +17,7 @@ namespace Rendario.LinearAlgebra
         //
         // Performs LU decomposition of a matrix A :
         // Puts result in LU, returns the permuation occurred in RowPermutation
-        // You can recontruct the matricies via functions GetPermutation, GetLowerTriangluar, GetUpperTriangluar
+        // You can recontruct the matricies via functions GetPermutation, GetLowerTriangular, GetUpperTriangular
         //
         public static int DecomposeLU(Matrix A, Matrix LU, Vector RowPermutation)
         {
@@ -223,7 +223,7 @@ namespace Rendario.LinearAlgebra
             return Inverse;
         }
 
-        public static Matrix GetLowerTriangluar(Matrix LU)
+        public static Matrix GetLowerTriangular(Matrix LU)
         {
             int n = LU.Rows();
             // Starts from a copy of the packed matrix, sets the diagonal to 1 and clears
@@ -259,7 +259,7 @@ namespace Rendario.LinearAlgebra
         /// Copies the packed matrix and clears everything below the diagonal, leaving the upper
         /// factor.
         /// </summary>
-        public static Matrix GetUpperTriangluar(Matrix LU)
+        public static Matrix GetUpperTriangular(Matrix LU)
         {
             int n = LU.Rows();
             Matrix U = new Matrix(LU);

@@ -50,11 +50,11 @@ namespace Rendario.LsqFitters
         HashSet<Point> randomMCPoints = new HashSet<Point>();
         while (randomMCPointCount <= numMCpoints)
         {
-          // select a non-colinear point.
-          Point randomColinearPoint = ellipsePoints[rnd1.Next(0, ellipsePoints.Count)];
-          if (!randomMCPoints.Contains(randomColinearPoint))
+          // select a random point.
+          Point randomPoint = ellipsePoints[rnd1.Next(0, ellipsePoints.Count)];
+          if (!randomMCPoints.Contains(randomPoint))
           {
-            randomMCPoints.Add(randomColinearPoint);
+            randomMCPoints.Add(randomPoint);
             randomMCPointCount++;
           }
         }

@@ -91,23 +91,23 @@ namespace Rendario.LsqFitters
     {
       // With n = 0 the mean divides by zero.
       int n = dataY.Count;
-      double yHat = 0;
+      double yMean = 0;
 
       // compute the average of the Y-values in the dataset
       for (int i = 0; i < n; i++)
       {
-        yHat += dataY[i];
+        yMean += dataY[i];
       }
-      yHat /= n;
+      yMean /= n;
 
       double q1 = 0;
       double q2 = 0;
 
       for (int i = 0; i < n; i++)
       {
-        double qtmp = functor.getEstimatedValue(i);
-        q1 += (qtmp - dataY[i]) * (qtmp - dataY[i]);
-        q2 += (dataY[i] - yHat) * (dataY[i] - yHat);
+        double estimatedValue = functor.getEstimatedValue(i);
+        q1 += (estimatedValue - dataY[i]) * (estimatedValue - dataY[i]);
+        q2 += (dataY[i] - yMean) * (dataY[i] - yMean);
       }
 
       // R² = 1 - SSres/SStot. For example, SSres 2 and SStot 10 give 0.8. If every y is equal,

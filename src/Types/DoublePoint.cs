@@ -415,8 +415,8 @@ namespace Rendario.Types
                     }
                     // Only the first character of the culture's list separator is used; in en-US
                     // that character is a comma.
-                    char separatorChars = culture.TextInfo.ListSeparator[0];
-                    string[] ss = s.Split(new char[] { separatorChars });
+                    char separatorChar = culture.TextInfo.ListSeparator[0];
+                    string[] ss = s.Split(new char[] { separatorChar });
                     if (ss.Length == 2)
                     {
                         double x = Convert.ToDouble(ss[0], culture);

@@ -122,8 +122,8 @@ namespace Rendario.AppliedMath.Shape
             // The width and height axes are rotated the same way as the edges, so both tests work
             // in world coordinates.
             var originRotated = matrix1.RotatePointInGraphicCoordinate(origin);
-            var heightOrign = new Point<Length>(new Length(0), Size.Height);
-            var heightRotated = matrix1.RotatePointInGraphicCoordinate(heightOrign);
+            var heightOrigin = new Point<Length>(new Length(0), Size.Height);
+            var heightRotated = matrix1.RotatePointInGraphicCoordinate(heightOrigin);
             var test1 = Point<Length>.DotProduct(originRotated, p1);
             var test2 = Point<Length>.DotProduct(heightRotated, p1);
             // The point is inside when it lies on the positive side of both edge directions,

@@ -29,9 +29,9 @@ namespace Rendario.Common.Cache
             // The constructor sets the count to 1, AddReference raises it to 2, and leaving the
             // using block drops it back to 1. Disposing the returned Reference then takes the
             // count to 0 and disposes the resource.
-            using (SharedDisposable<TResource> sharedDispoable = new SharedDisposable<TResource>(resource, id))
+            using (SharedDisposable<TResource> sharedDisposable = new SharedDisposable<TResource>(resource, id))
             {
-                return sharedDispoable.AddReference();
+                return sharedDisposable.AddReference();
             }
         }
 

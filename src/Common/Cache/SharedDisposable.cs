@@ -16,7 +16,7 @@ namespace Rendario.Common.Cache
         private long count;
 
         /// <summary>
-        /// Initializes a new instance of the SharedDispoable class. Gives this instance its own Guid.NewGuid
+        /// Initializes a new instance of the SharedDisposable class. Gives this instance its own Guid.NewGuid
         /// id for comparison purposes.
         /// </summary>
         /// <param name="resource">Resource this instance encapsulates.</param>
@@ -32,7 +32,7 @@ namespace Rendario.Common.Cache
         private readonly object referenceLock = new object();
 
         /// <summary>
-        /// Initializes a new instance of the SharedDispoable class. Sets Id to the passed in value for this instance.
+        /// Initializes a new instance of the SharedDisposable class. Sets Id to the passed in value for this instance.
         /// This id is used for comparisons.
         /// </summary>
         /// <param name="resource">Resource this instance encapsulates.</param>
