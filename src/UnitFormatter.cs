@@ -61,8 +61,6 @@ namespace Rendario
                 // set default format if none supplied
                 format = "u";
               
-            string result;
-
             // The U branch casts arg to Double, so a U format on any other argument type throws
             // InvalidCastException.
             if (!String.IsNullOrEmpty(format))
@@ -92,16 +90,14 @@ namespace Rendario
                         // calculate digits to right of decimal point
                         fmt = "F" + numDecimals;   // basic format
 
-                    result = value.ToString(fmt, CultureProvider);
-                    return result;
+                    return value.ToString(fmt, CultureProvider);
                 }
                     
             // Any other format is wrapped as a composite item, e.g. "N2" becomes "{0:N2}", and
             // formatted with CultureProvider.
             var escapedFormat = "{0" + (String.IsNullOrEmpty(format) ? "" : ":" + format) + "}";
 
-            result = String.Format(CultureProvider, escapedFormat, arg);
-            return result;
+            return String.Format(CultureProvider, escapedFormat, arg);
         }
     }
 }

@@ -119,8 +119,7 @@ namespace Rendario.AppliedMath
             var A = p1.Y - p2.Y;
             var B = p2.X - p1.X;
             var C = (p1.X - p2.X)*p1.Y + (p2.Y - p1.Y)*p1.X;
-            var answer = (A*p3.X + B*p3.Y + C)/Math.Sqrt(A*A + B*B);
-            return answer;
+            return (A*p3.X + B*p3.Y + C)/Math.Sqrt(A*A + B*B);
         }
 
         /// <summary>

@@ -157,14 +157,14 @@ namespace Rendario.AppliedMath
             stackPoints.Add(start);
 
             // The second is so far the last point on the hull(NOS)
-            stackPoints.Add((GrahamPoint)pointsList[0]);
+            stackPoints.Add(pointsList[0]);
             pointsList.RemoveAt(0);
 
             GrahamPoint p2 = stackPoints[1];
             GrahamPoint p1 = stackPoints[0];
             while (pointsList.Count != 0)
             {
-                GrahamPoint p = (GrahamPoint)(pointsList[0]);
+                GrahamPoint p = pointsList[0];
 
                 // A point with the same slope as the last hull point, or one equal to the pivot,
                 // is dropped.

@@ -48,8 +48,7 @@ namespace Rendario.AppliedMath
 
         public void MultiplyWithVector(double vectorX, double vectorY, out double resultX, out double resultY)
         {
-            var v = new DoublePoint(vectorX, vectorY);
-            var result = this * v;
+            var result = this * new DoublePoint(vectorX, vectorY);
             resultX = result.X;
             resultY = result.Y;
         }
@@ -163,7 +162,7 @@ namespace Rendario.AppliedMath
         {
             //we need to rotate a point in graph non-cartesian coordinates:
             var pointInCartesianCoord =  new Point<Length>(p.X, -p.Y);
-            var rotated = (MatrixD) this*pointInCartesianCoord;
+            var rotated = this*pointInCartesianCoord;
             return new Point<Length>(rotated.X, -rotated.Y);
         }
     }

@@ -90,8 +90,7 @@ namespace Rendario.Generics
 				keySerializer.Serialize(writer, key);
 				writer.WriteEndElement();
 				writer.WriteStartElement("value");
-				TValue value = this[key];
-				valueSerializer.Serialize(writer, value);
+				valueSerializer.Serialize(writer, this[key]);
 				writer.WriteEndElement();
 				writer.WriteEndElement();
 			}

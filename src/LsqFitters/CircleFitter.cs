@@ -20,7 +20,7 @@ namespace Rendario.LsqFitters
       List<PointF> tlist = new List<PointF>(pointlist.Count);
       foreach (Point p in pointlist)
       {
-        tlist.Add(new PointF((float)p.X, (float)p.Y));
+        tlist.Add(new PointF(p.X, p.Y));
       }
       return CircleFit(tlist);
 
@@ -118,7 +118,7 @@ namespace Rendario.LsqFitters
       List<PointF> tlist = new List<PointF>(pointlist.Count);
       foreach (Point p in pointlist)
       {
-        tlist.Add(new PointF((float)p.X, (float)p.Y));
+        tlist.Add(new PointF(p.X, p.Y));
       }
       return CircleFitMonteCarlo(tlist, mctrials, plotscale, plotrange);
     }
@@ -217,7 +217,7 @@ namespace Rendario.LsqFitters
       }
 
       // select winner
-      pkcoordinate = PeakFinder(votes, (int)plotrange, (int)plotrange);
+      pkcoordinate = PeakFinder(votes, plotrange, plotrange);
 
       // The returned values are averages over the winning cell, so at least one trial must have
       // voted.

@@ -207,8 +207,7 @@ namespace Rendario.LsqFitters
       for (int i = 0; i < n - 1; i++)
       {
         // Trapezoid-like sum over the x spacing; the ordering of x sets the sign of the area.
-        var tempIntegral = (x[i + 1] - x[i]) * (yPrime[i] + yPrime[i + 1] / 2);
-        integral += tempIntegral;
+        integral += (x[i + 1] - x[i]) * (yPrime[i] + yPrime[i + 1] / 2);
       }
 
       // don't want to risk dividing by zero (we're happy using any arbitrary value)

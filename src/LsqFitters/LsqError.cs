@@ -73,9 +73,7 @@ namespace Rendario.LsqFitters
 
       // Square of the Pearson correlation. The result is NaN or infinity when either series is
       // constant.
-      var r2Value = q3 * q3 / (q1 * q2);
-
-      return r2Value;
+      return q3 * q3 / (q1 * q2);
     }
 
 
@@ -112,9 +110,7 @@ namespace Rendario.LsqFitters
 
       // R² = 1 - SSres/SStot. For example, SSres 2 and SStot 10 give 0.8. If every y is equal,
       // SStot is zero.
-      var r2aValue = 1 - (q1 / q2);
-
-      return r2aValue;
+      return 1 - (q1 / q2);
     }
 
     /// <summary>

@@ -24,7 +24,7 @@ namespace Rendario.LsqFitters
       List<PointF> tlist = new List<PointF>(data.Count);
       foreach (Point p in data)
       {
-        tlist.Add(new PointF((float)p.X, (float)p.Y));
+        tlist.Add(new PointF(p.X, p.Y));
       }
       return FitThePolynomial(tlist, degree);
     }

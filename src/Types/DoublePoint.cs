@@ -347,9 +347,7 @@ namespace Rendario.Types
             // Reflects over the point's own public properties, so a property grid shows X and Y as
             // editable children; Square and IsValidNumber carry Browsable(false) and drop out when
             // the caller filters on browsability.
-            var propertyDescriptors = TypeDescriptor.GetProperties(value, attributes);
-
-            return propertyDescriptors;
+            return TypeDescriptor.GetProperties(value, attributes);
         }
 
         /// <summary>
@@ -502,10 +500,9 @@ namespace Rendario.Types
                 // current X and Y, which designer code generation can emit; the result would be
                 // null only if that constructor were not found.
                 ConstructorInfo ci = typeof(DoublePoint).GetConstructor(new Type[] { typeof(double), typeof(double) });
-                DoublePoint dp = (DoublePoint)value;
                 if (ci != null)
                 {
-                    intrinsicDescriptor = new InstanceDescriptor(ci, new object[] { dp.X, dp.Y });
+                    intrinsicDescriptor = new InstanceDescriptor(ci, new object[] { point.X, point.Y });
                 }
                 return intrinsicDescriptor;
             }

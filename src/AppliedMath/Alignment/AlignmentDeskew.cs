@@ -54,8 +54,7 @@ namespace Rendario.AppliedMath.Alignment
 
             // The result is the remaining offset to the snapped axis. For example, 80 gives 90 −
             // 80 = 10.
-            double resultSkew = subtrahend * 90 - initialSkew;
-            return resultSkew;
+            return subtrahend * 90 - initialSkew;
         }
 
         ///<summary>
