@@ -43,8 +43,8 @@ namespace Rendario.LsqFitters
       double Xsquared = 0;		    // sum of (Xi - x*)2 = A
       double Xcubed = 0;		    // sum of (Xi - x*)3 = B
       double Cross = 0;		        // sum of (Xi - x*)(Yi - y*) = C
-      double Crossxsquared = 0;		// sum of (Xi - x*)(Yi - y*)2 = D
-      double Crossysquared = 0;		// sum of (Xi - x*)2(Yi - y*) = E
+      double Crossysquared = 0;		// sum of (Xi - x*)(Yi - y*)2 = D
+      double Crossxsquared = 0;		// sum of (Xi - x*)2(Yi - y*) = E
       double Ysquared = 0;		    // sum of (Yi - y*)2 =F
       double Ycubed = 0;		    // sum of (Yi - y*)3 = G
       // Sums are taken about the centroid (Xbar, Ybar) so the normal equations reduce to a 2x2
@@ -71,8 +71,8 @@ namespace Rendario.LsqFitters
         Xsquared = Xsquared + ((diffx) * (diffx));
         Xcubed = Xcubed + ((diffx) * (diffx) * (diffx));
         Cross = Cross + (diffx) * (diffy);
-        Crossxsquared = Crossxsquared + (diffx) * (diffy) * (diffy);
-        Crossysquared = Crossysquared + (diffx) * (diffx) * (diffy);
+        Crossysquared = Crossysquared + (diffx) * (diffy) * (diffy);
+        Crossxsquared = Crossxsquared + (diffx) * (diffx) * (diffy);
         Ysquared = Ysquared + (diffy) * (diffy);
         Ycubed = Ycubed + (diffy) * (diffy) * (diffy);
       }  // end for loop
@@ -89,8 +89,8 @@ namespace Rendario.LsqFitters
       Vector B = new Vector(2);
       // Right-hand side is half the summed third-order moments, so the solution is the centre
       // offset from the centroid.
-      B[0] = (Xcubed + Crossxsquared) / 2.0;
-      B[1] = (Ycubed + Crossysquared) / 2.0;
+      B[0] = (Xcubed + Crossysquared) / 2.0;
+      B[1] = (Ycubed + Crossxsquared) / 2.0;
 
       LinearSystemSolver lss = new LinearSystemSolver(m);
       Vector answers = lss.Solve(B, SolverAlgorithm.GaussianElimination);

@@ -423,17 +423,17 @@ namespace Rendario.NonLinearMinimizers
         private double EvaluateFit(double[] x)
         {
             double outputSSE;
-            bool reportProgressAndCheckAbort;
+            bool cancelRequest;
 
             // Each call stores the parameters and error just evaluated in _sr and bumps
             // NumberOfIterations, so _sr tracks progress while the search runs.
-            _calculateFitErrorCallback(x, out outputSSE, out reportProgressAndCheckAbort);
+            _calculateFitErrorCallback(x, out outputSSE, out cancelRequest);
             _sr.NumberOfIterations++;
             _sr.Parameters = x.Clone() as double[];
             _sr.Error = outputSSE;
             ReportProgress();
 
-            if (reportProgressAndCheckAbort)
+            if (cancelRequest)
                 _sr.Result1 = ResultType.Aborted;
 
             return outputSSE;

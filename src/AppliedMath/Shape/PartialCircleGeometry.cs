@@ -67,9 +67,9 @@ namespace Rendario.AppliedMath.Shape
         {
             get
             {
-                Point<Length> origin = new Point<Length>(new Length(1), new Length(0));
+                Point<Length> xAxis = new Point<Length>(new Length(1), new Length(0));
                 Point<Length> e = Edge1.P2;
-                return Point<Length>.AngleBetween(origin, e);
+                return Point<Length>.AngleBetween(xAxis, e);
             }
         }
 
@@ -77,9 +77,9 @@ namespace Rendario.AppliedMath.Shape
         {
             get
             {
-                Point<Length> origin = new Point<Length>(new Length(1), new Length(0));
+                Point<Length> xAxis = new Point<Length>(new Length(1), new Length(0));
                 Point<Length> e = Edge2.P2;
-                return Point<Length>.AngleBetween(origin, e);
+                return Point<Length>.AngleBetween(xAxis, e);
             }
         }
         #endregion

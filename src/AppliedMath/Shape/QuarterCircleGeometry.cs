@@ -115,16 +115,16 @@ namespace Rendario.AppliedMath.Shape
             if (p.Magnitude() > CircleSize / 2) 
                 return false;
 
-            var matrix1 = new MatrixRotD(-OffsetR.GetValue(AngleUnit.Degree));
+            var rot = new MatrixRotD(-OffsetR.GetValue(AngleUnit.Degree));
             // The point is made relative to the rotated corner, meaning the displacement point.
             var p1 = p - RotatedDisplacementVector;
-            var origin = new Point<Length>(Size.Width, new Length(0));
+            var widthAxis = new Point<Length>(Size.Width, new Length(0));
             // The width and height axes are rotated the same way as the edges, so both tests work
             // in world coordinates.
-            var originRotated = matrix1.RotatePointInGraphicCoordinate(origin);
-            var heightOrigin = new Point<Length>(new Length(0), Size.Height);
-            var heightRotated = matrix1.RotatePointInGraphicCoordinate(heightOrigin);
-            var test1 = Point<Length>.DotProduct(originRotated, p1);
+            var widthRotated = rot.RotatePointInGraphicCoordinate(widthAxis);
+            var heightAxis = new Point<Length>(new Length(0), Size.Height);
+            var heightRotated = rot.RotatePointInGraphicCoordinate(heightAxis);
+            var test1 = Point<Length>.DotProduct(widthRotated, p1);
             var test2 = Point<Length>.DotProduct(heightRotated, p1);
             // The point is inside when it lies on the positive side of both edge directions,
             // boundaries included. There is no far limit beyond the circle check.
