@@ -355,7 +355,7 @@ namespace Rendario.AppliedMath
         /// The centre solves the perpendicular bisectors of p1–p2 and p2–p3 by Cramer's rule, so
         /// vertical and horizontal segments need no slope.
         /// </summary>
-        private CircleParameters ComputeCircumscribedCircle(PointF p1, PointF p2, PointF p3)
+        internal CircleParameters ComputeCircumscribedCircle(PointF p1, PointF p2, PointF p3)
         {
             double ax = p2.X - p1.X, ay = p2.Y - p1.Y, bx = p3.X - p2.X, by = p3.Y - p2.Y;
             var det = ax*by - ay*bx;

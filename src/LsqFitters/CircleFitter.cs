@@ -152,7 +152,8 @@ namespace Rendario.LsqFitters
       // instantiate a Random object
       Random rnd1 = new Random();
 
-      double ax, ay, bx, by, det, e, f;
+      ComputationalGeometry geometry = new ComputationalGeometry();
+      CircleParameters trialCircle;
       double xcent, ycent, tmpx, tmpy;
       double trialradius;
 
@@ -176,25 +177,17 @@ namespace Rendario.LsqFitters
             if (point1.X != point3.X || point1.Y != point3.Y)
             {
 
-              // The chords' direction vectors; no slope is taken, so chords parallel to an axis
-              // give a finite centre.
-              ax = point2.X - point1.X;
-              ay = point2.Y - point1.Y;
-              bx = point3.X - point2.X;
-              by = point3.Y - point2.Y;
-              det = ax * by - ay * bx;
+              // The circle through the three points; null when they are co-linear
+              trialCircle = geometry.ComputeCircumscribedCircle(point1, point2, point3);
 
               // verify that the three are not co-linear
-              if (det != 0)
+              if (trialCircle != null)
               {
 
-                // determine circle parameters: the centre lies on the perpendicular bisectors of
-                // both chords, solved by Cramer's rule
-                e = 0.5 * (ax * (point1.X + point2.X) + ay * (point1.Y + point2.Y));
-                f = 0.5 * (bx * (point2.X + point3.X) + by * (point2.Y + point3.Y));
-                xcent = (e * by - ay * f) / det;
-                ycent = (ax * f - e * bx) / det;
-                trialradius = Math.Sqrt((xcent - point1.X) * (xcent - point1.X) + (ycent - point1.Y) * (ycent - point1.Y));
+                // determine circle parameters
+                xcent = trialCircle.CenterX;
+                ycent = trialCircle.CenterY;
+                trialradius = trialCircle.Radius;
                 tmpx = xcent / plotscale;
                 tmpy = ycent / plotscale;
 
